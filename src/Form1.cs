@@ -526,7 +526,7 @@ namespace Patcher
                                             });
                                         });
                                     }
-                                    );
+                                    , null);
                                 }
                             }
                             else
@@ -997,7 +997,7 @@ namespace Patcher
                         string filePath = Directory.GetCurrentDirectory() + "\\wia.exe";
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = "\"" + filePath + "\"",
+                            FileName = filePath,
                             WorkingDirectory = Directory.GetCurrentDirectory(),
                             Arguments = szT3Hash
                         });
@@ -1035,7 +1035,7 @@ namespace Patcher
                     string filePath = Directory.GetCurrentDirectory() +"\\wia.exe";
                     Process.Start(new ProcessStartInfo
                     {
-                        FileName = "\"" + filePath + "\"",
+                        FileName = filePath,
                         WorkingDirectory = Directory.GetCurrentDirectory(),
                         Arguments = szT3Hash
                     });
@@ -1063,7 +1063,7 @@ namespace Patcher
                         string filePath = Directory.GetCurrentDirectory() +"\\SelfUpdate.exe";
                         Process.Start(new ProcessStartInfo
                         {
-                            FileName = "\"" + filePath + "\"",
+                            FileName = filePath,
                             WorkingDirectory = Directory.GetCurrentDirectory(),
                             Arguments = "-patcherupdate"
                         });
