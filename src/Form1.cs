@@ -1226,13 +1226,13 @@ namespace Patcher
                         });
                     }
                 }
-                UnZipDoneEvent.Set();
 
             });
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
             delegate (object o, RunWorkerCompletedEventArgs args)
             {
                 UnZipFinishTaskEvent();
+                UnZipDoneEvent.Set();
             });
             bw.RunWorkerAsync();
             UnZipDoneEvent.WaitOne();
