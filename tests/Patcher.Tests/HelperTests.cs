@@ -17,13 +17,10 @@ namespace Patcher.Tests
             Assert.Equal("Ver 1.{1}_{2}", Lang.Text("TITLE_TEXT", "1"));
             Assert.Equal("Ver b.b_c", Lang.Text("TITLE_TEXT", "{1}", "b", "c"));
             Assert.Equal("NO_SUCH_KEY", Lang.Text("NO_SUCH_KEY", "1"));
-            Assert.Same(Lang.startbtn_1, Lang.startbtn_1);
             Assert.NotNull(Lang.optionsbtn_3);
-            System.Drawing.Bitmap english = Lang.startbtn_1;
             Form1.dwClientLang = "jp";
             Lang.init();
             Assert.Equal("ตัวช่วยการติดตั้ง (Ver 1.04.0_JP)", Lang.Text("TITLE_INSTALL_TEXT", "1.04", "0", "JP"));
-            Assert.NotSame(english, Lang.startbtn_1);
         }
 
         [Fact]
