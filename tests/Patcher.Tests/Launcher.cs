@@ -28,7 +28,7 @@ namespace Patcher.Tests
     /// </summary>
     sealed class Launcher : IDisposable
     {
-        static readonly Dictionary<FieldInfo, object> initial = typeof(Form1)
+        public static readonly Dictionary<FieldInfo, object> Initial = typeof(Form1)
             .GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
             .Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => f.GetValue(null));
 
@@ -173,7 +173,7 @@ namespace Patcher.Tests
         public void Start(string versionCfg = null)
         {
             if (!served) Serve();
-            foreach (KeyValuePair<FieldInfo, object> field in initial) field.Key.SetValue(null, field.Value);
+            foreach (KeyValuePair<FieldInfo, object> field in Initial) field.Key.SetValue(null, field.Value);
             if (versionCfg != null) File.WriteAllText(Path.Combine(Game, "VERSION.CFG"), versionCfg);
             Directory.SetCurrentDirectory(Game);
             Form = null;

@@ -103,7 +103,7 @@ namespace Patcher.Tests
                 l.Cfg["PACKAGEUSE"] = false;
                 l.Start("3\r\nen");
                 l.Ready(3);
-                Assert.Equal("WORLD_IN_AUDITION_GAME", Form1.szT3Hash);
+                Assert.Equal(Launcher.Initial[typeof(Form1).GetField("szT3Hash")], Form1.szT3Hash);
                 Assert.Equal("http://wia.launcher.example:12500/Data/", Form1.szWBMDownloadURL);
                 Assert.Equal("http://wia.launcher.example/th/GameLauncher/", l.Get<string>("szNoticeURL"));
                 Assert.Null(Form1.szPATHURL2);

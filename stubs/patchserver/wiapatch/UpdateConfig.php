@@ -5,7 +5,7 @@
   "WBMURL": "http://127.0.0.1:12500/Data/",
   "URL": "http://127.0.0.1:12500/patch/",
   "URL2": "http://127.0.0.1:12500/patch/",
-  "T3HASH": "WORLD_IN_AUDITION_GAME",
+  "T3HASH": "SAMPLE-T3HASH",
   "PACKAGEUSE": true,
   "PATCHLIST": ["2", "3"],
   "PATCHERVERSION": "1.04",
