@@ -1165,6 +1165,10 @@ namespace Patcher
                         string directoryName = Path.GetDirectoryName(theEntry.Name);
                         string fileName = Path.GetFileName(theEntry.Name);
 
+                        if (!Path.GetFullPath(Path.Combine(szFilePath, theEntry.Name)).StartsWith(szFilePath + Path.DirectorySeparatorChar))
+                        {
+                            continue;
+                        }
                         if (directoryName.Length > 0)
                         {
                             Directory.CreateDirectory(directoryName);

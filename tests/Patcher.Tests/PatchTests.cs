@@ -15,12 +15,14 @@ namespace Patcher.Tests
             {
                 l.Cfg["VERSION"] = 4;
                 l.Cfg["PATCHLIST"] = new JArray("2", "4");
-                l.Zip("WIA00002.zip", "data/Patch2.txt", "two", "data/Game.txt", "old game");
+                l.Zip("WIA00002.zip", "data/Patch2.txt", "two", "data/Game.txt", "old game", "../" + Path.GetFileName(l.Game) + ".out", "outside");
                 l.Zip("WIA00004.zip", "data/Patch4.txt", "four");
                 l.Start("1\r\nen");
                 l.Ready(4);
                 Assert.Equal("two", Launcher.Read(l.Game + "/data/Patch2.txt"));
                 Assert.Equal("four", Launcher.Read(l.Game + "/data/Patch4.txt"));
+                // An entry that leads out of the game folder is not unpacked.
+                Assert.False(File.Exists(l.Game + ".out"));
                 Assert.True(l.Log.IndexOf("/patch/WIA00002.zip") < l.Log.IndexOf("/patch/WIA00004.zip"));
                 Assert.Equal(0, l.Requests("/patch/WIA00003.zip"));
                 Assert.False(File.Exists(l.Game + "/WIA00002.zip") || File.Exists(l.Game + "/WIA00004.zip"));
