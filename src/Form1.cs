@@ -387,9 +387,11 @@ namespace Patcher
                         label8.Visible = false;
                     });
                     progressBar2.State = ProgressBarWithTransparentLabel.ProgressBarState.Error;
-                    webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
-                    webBrowser1.ScrollBarsEnabled = true;
-                    webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
+                    this.Invoke((MethodInvoker)delegate {
+                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
+                        webBrowser1.ScrollBarsEnabled = true;
+                        webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
+                    });
                     TopMostMessageBox.TopMostMessageBox.Show(Lang.Text("JSON_INVALID_MSGBOX"), "Error", MessageBoxButtons.OK);
                     return;
                 }
@@ -407,11 +409,11 @@ namespace Patcher
                         progressBar1.SetValue = 100;
                         progressBar2.SetValue = 100;
                         label7.Text = "100%";
+
+                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
+
+                        webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
                     });
-
-                    webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
-
-                    webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
 
                     //Check Server Mode
                     if (!bService)
