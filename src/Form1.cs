@@ -181,7 +181,7 @@ namespace Patcher
                         MessageBoxButtons.YesNo, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly) == DialogResult.No)
                     {
                         Application.Exit();
-                        break;
+                        return convResult;
                     }
                     progressBar2.State = ProgressBarWithTransparentLabel.ProgressBarState.Normal;
                     continue;
@@ -467,7 +467,7 @@ namespace Patcher
                             else if (dwClientVer < dwServerVer)
                             {
                                 int size = dwServerVer - dwClientVer;
-                                if (dwClientVer < Int32.Parse(PatchList.Min()) - 1)
+                                if (dwClientVer < PatchList.Min(v => Int32.Parse(v)) - 1)
                                 {
                                     dwFistInstall = 1;
                                     DoPackageFileCheckTask();
@@ -504,7 +504,7 @@ namespace Patcher
                                         new System.Threading.Timer((e) =>
                                         {
                                             DoPackageFileCheckTask();
-                                        }, null, 3000, 900000);
+                                        }, null, 3000, Timeout.Infinite);
                                     }
                                     , (string szFileName) =>
                                     {
@@ -546,7 +546,7 @@ namespace Patcher
                                 new System.Threading.Timer((e) =>
                                 {
                                     DoUnpackNewPatcher();
-                                }, null, 2000, 900000);
+                                }, null, 2000, Timeout.Infinite);
                             }, null, null);
                         }
                     }
@@ -821,8 +821,6 @@ namespace Patcher
                             progressBar1.SetValue = (int)dwPGB1;
                             label7.Text = dwPGB1 + "%";
                         }
-                        progressBar1.SetValue = dwPGB1;
-                        label7.Text = dwPGB1 + "%";
                         ProgBarA(2, "(" + (jj+1) + "/" + (LineCount-1) + ")");
                     });
 
@@ -1237,7 +1235,15 @@ namespace Patcher
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
             delegate (object o, RunWorkerCompletedEventArgs args)
             {
-                UnZipFinishTaskEvent();
+                if (args.Error != null)
+                {
+                    MessageBox.Show(Lang.Text("UNZIP_ERROR", args.Error.Message), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                    Application.Exit();
+                }
+                else
+                {
+                    UnZipFinishTaskEvent();
+                }
                 UnZipDoneEvent.Set();
             });
             bw.RunWorkerAsync();

@@ -51,7 +51,7 @@ namespace Patcher
                 dict["DOWNLOADING_LABEL"] = "Downloading";
                 dict["PACKAGEFILECHECK_ERROR"] = "An error occurred while checking the game files.\nTry check files again?";
                 dict["PACKAGEFILECHECK_ERROR2"] = "An error occurred while checking the game files (Code 2)\nTry check files again?";
-                dict["PACKAGEINFO_ERROR"] = "The internet requires a login!\nAfter successfully logging in, close WIA Launcher and run again.";
+                dict["PACKAGEINFO_ERROR"] = "An error occurred while checking for updates.\nPlease check your internet connection!!";
                 dict["CRCCHECK_LABEL"] = "Verify the authenticity of files";
                 dict["PATCHCOMPLETE_LABEL"] = "Ready to Start Game ({0})";
                 dict["SELFUPDATE_RESTARTING_LABEL"] = "Please wait. Restarting patcher in {0} Second(s)";
