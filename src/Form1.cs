@@ -1002,9 +1002,9 @@ namespace Patcher
                             Arguments = szT3Hash
                         });
                     }
-                    catch
+                    catch (Exception err)
                     {
-
+                        TopMostMessageBox.TopMostMessageBox.Show(err.Message, "Error", MessageBoxButtons.OK);
                     }
                     Application.Exit();
                 };
@@ -1037,12 +1037,12 @@ namespace Patcher
                     {
                         FileName = filePath,
                         WorkingDirectory = Directory.GetCurrentDirectory(),
-                        Arguments = szT3Hash
+                        Arguments = szAuthKey
                     });
                 }
-                catch
+                catch (Exception err)
                 {
-
+                    TopMostMessageBox.TopMostMessageBox.Show(err.Message, "Error", MessageBoxButtons.OK);
                 }
                 Application.Exit();
             };

@@ -26,7 +26,7 @@ namespace Patcher.Tests
         }
 
         [Fact]
-        public void NoticePageBridgeStartsTheGameThroughTheOpenLauncher()
+        public void NoticePageBridgeStartsTheGameWithTheGivenKeyThroughTheOpenLauncher()
         {
             using (Launcher l = new Launcher())
             {
@@ -34,9 +34,9 @@ namespace Patcher.Tests
                 l.Copy("wia.exe");
                 l.Start("3\r\nen");
                 l.Ready(3);
-                new CustomBrowserInvokeFunction().RunGameFB("");
+                new CustomBrowserInvokeFunction().RunGameFB("AUTHKEY");
                 l.Exited();
-                l.Wait(() => Launcher.Read(l.Game + "/wia.args") == "T3KEY\n");
+                l.Wait(() => Launcher.Read(l.Game + "/wia.args") == "AUTHKEY\n");
             }
         }
 
