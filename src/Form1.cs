@@ -273,7 +273,7 @@ namespace Patcher
             {
                 try
                 {
-                    var obj = JToken.Parse(strInput);
+                    JToken.Parse(strInput);
                     return true;
                 }
                 catch (JsonReaderException jex)
@@ -937,14 +937,14 @@ namespace Patcher
             //Buffer for Copy
             byte[] buffer = new byte[2048];
 
-            int num;
-            long num2 = 0;
-            while ((num = source.Read(buffer, 0, buffer.Length)) > 0)
+            int read;
+            long total = 0;
+            while ((read = source.Read(buffer, 0, buffer.Length)) > 0)
             {
-                destination.Write(buffer, 0, num);
-                num2 += (long)num;
+                destination.Write(buffer, 0, read);
+                total += read;
             }
-            return num2;
+            return total;
         }
 
         public static bool UncompressGzip(string szGzipFile, string szDestFile, bool bDeleteGzipFile = true)
@@ -955,9 +955,7 @@ namespace Patcher
             {
                 using (FileStream fs = info.OpenRead())
                 {
-                    string oldFileName = info.FullName;
-                    string newFileName = szDestFile;
-                    using (FileStream decompressedFileStream = File.Create(newFileName))
+                    using (FileStream decompressedFileStream = File.Create(szDestFile))
                     {
                         using (GZipStream decompressionStream = new GZipStream(fs, CompressionMode.Decompress))
                         {
