@@ -561,9 +561,9 @@ namespace Patcher
         private void DoUnpackNewPatcher()
         {
 
-            UnzipAllToCurrentDirectory(Directory.GetCurrentDirectory() + "\\" + "WIALauncher.zip", () =>
+            UnzipAllToCurrentDirectory(Directory.GetCurrentDirectory() + "\\WIALauncher.zip", () =>
             {
-                File.Delete(Directory.GetCurrentDirectory() + "\\" + "WIALauncher.zip");
+                File.Delete(Directory.GetCurrentDirectory() + "\\WIALauncher.zip");
                 DoAllCompleteEvent();
             });
         }
@@ -810,7 +810,7 @@ namespace Patcher
                     parts = Regex.Split(text, ",");
 
                     this.Invoke((MethodInvoker)delegate {
-                        dwPGB1 = Convert.ToInt32(((jj + 1) * 100) / (LineCount - 1));
+                        dwPGB1 = ((jj + 1) * 100) / (LineCount - 1);
                         if (dwPGB1 > 100)
                         {
                             progressBar1.SetValue = 100;
@@ -818,7 +818,7 @@ namespace Patcher
                         }
                         else
                         {
-                            progressBar1.SetValue = (int)dwPGB1;
+                            progressBar1.SetValue = dwPGB1;
                             label7.Text = dwPGB1 + "%";
                         }
                         ProgBarA(2, "(" + (jj+1) + "/" + (LineCount-1) + ")");
@@ -1222,7 +1222,7 @@ namespace Patcher
                             }
                             else
                             {
-                                progressBar1.SetValue = (int)dwPGB1;
+                                progressBar1.SetValue = dwPGB1;
                                 label7.Text = dwPGB1 + "%";
                             }
                         });
@@ -1411,7 +1411,7 @@ namespace Patcher
                         }
                         else
                         {
-                            progressBar1.SetValue = (int)dwPGB1;
+                            progressBar1.SetValue = dwPGB1;
                         }
                         if ((dwPGB1 < 100) || (downloaded == filecount))
                         {
