@@ -69,7 +69,7 @@ namespace Patcher
 
         private int dwPGB1;
 
-        private int dwServerVer, dwFistInstall, dwRetryCount;
+        private int dwServerVer, dwFirstInstall, dwRetryCount;
 
         private string szPatcherVer;
 
@@ -239,7 +239,7 @@ namespace Patcher
                 else
                 {
                     label6.Text = Lang.Text("TITLE_INSTALL_TEXT", szVersion, dwClientVer.ToString(), dwClientLang.ToUpper());
-                    dwFistInstall = 1;
+                    dwFirstInstall = 1;
                 }
             });
 
@@ -469,7 +469,7 @@ namespace Patcher
                                 int size = dwServerVer - dwClientVer;
                                 if (dwClientVer < PatchList.Min(v => Int32.Parse(v)) - 1)
                                 {
-                                    dwFistInstall = 1;
+                                    dwFirstInstall = 1;
                                     DoPackageFileCheckTask();
                                 }
                                 else
@@ -673,7 +673,7 @@ namespace Patcher
                 }
                 int i = 0;
                 int x = 0;
-                bool bFistLine = false;
+                bool bFirstLine = false;
 
                 StreamReader reader = new StreamReader(pinfoGzStream);
                 try
@@ -694,7 +694,7 @@ namespace Patcher
                 {
                     string line = lines[j];
                     string[] parts = Regex.Split(line, ",");
-                    if (bFistLine == false)
+                    if (bFirstLine == false)
                     {
                         try
                         {
@@ -705,11 +705,11 @@ namespace Patcher
                             TopMostMessageBox.TopMostMessageBox.Show("PackageInfo.ini Error!", "Error", MessageBoxButtons.OK);
                             Application.Exit();
                         }
-                        bFistLine = true;
+                        bFirstLine = true;
                     }
                     else
                     {
-                        if (i == dwServerVer || ((dwFistInstall == 1) && (dwClientVer != dwServerVer)))
+                        if (i == dwServerVer || ((dwFirstInstall == 1) && (dwClientVer != dwServerVer)))
                         {
                             dwClientVer = i;
                             FileInfo curFile = new FileInfo(Directory.GetCurrentDirectory() + parts[0]);
@@ -755,7 +755,7 @@ namespace Patcher
                 }
                 downloadFile(szPackageFileList, () =>
                 {
-                    if ((dwFistInstall == 1) && (dwClientVer != dwServerVer))
+                    if ((dwFirstInstall == 1) && (dwClientVer != dwServerVer))
                     {
                         GetUpdateConfig();
                     }
@@ -783,7 +783,7 @@ namespace Patcher
                 int i = 0;
                 string[] lines = Regex.Split(Pkglistdata, "\r\n"); //Raw Package Info List
                 int LineCount = lines.Length;
-                bool bFistLine = false;
+                bool bFirstLine = false;
                 string[] parts;
 
                 this.Invoke((MethodInvoker)delegate
@@ -802,9 +802,9 @@ namespace Patcher
                     }
 
                     //First line is Version info
-                    if (bFistLine == false)
+                    if (bFirstLine == false)
                     {
-                        bFistLine = true;
+                        bFirstLine = true;
                         continue;
                     }
                     parts = Regex.Split(text, ",");
@@ -863,7 +863,7 @@ namespace Patcher
                 else
                 {
                     //First Install Call
-                    if ((dwFistInstall == 2) && (dwClientVer != dwServerVer))
+                    if ((dwFirstInstall == 2) && (dwClientVer != dwServerVer))
                     {
                         GetUpdateConfig();
                     }
@@ -893,7 +893,7 @@ namespace Patcher
                 return;
             }
 
-            if (dwFistInstall == 1)
+            if (dwFirstInstall == 1)
             {
                 Registry.SetValue(szRegistryKey, "VERSION", dwClientVer);
                 StreamWriter config = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
@@ -901,9 +901,9 @@ namespace Patcher
                 config.Close();
             }
 
-            if ((dwFistInstall == 1) && (!bNoPackageUpdate))
+            if ((dwFirstInstall == 1) && (!bNoPackageUpdate))
             {
-                dwFistInstall = 2;
+                dwFirstInstall = 2;
                 szPackageFileList.Clear();
                 CRCCheck();
                 return;
@@ -1914,7 +1914,7 @@ namespace Patcher
                         pictureBox5.Image = Lang.repairbtn_3;
                         pictureBox3.Image = Lang.optionsbtn_3;
                     });
-                    dwFistInstall = 2;
+                    dwFirstInstall = 2;
                     FileInfo checkoption = new FileInfo(Directory.GetCurrentDirectory() + "\\Option.xml");
                     if (checkoption.Exists)
                     {
