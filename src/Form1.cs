@@ -515,11 +515,11 @@ namespace Patcher
 
                                         UnzipAllToCurrentDirectory(Directory.GetCurrentDirectory() + "\\" + szFileName, () =>
                                         {
-                                            int i = Convert.ToInt32(szFileName.Substring(szGameCode.Length, 5));
-                                            dwClientVer = i;
-                                            Registry.SetValue(szRegistryKey, "VERSION", i);
+                                            int dwPatchVer = Convert.ToInt32(szFileName.Substring(szGameCode.Length, 5));
+                                            dwClientVer = dwPatchVer;
+                                            Registry.SetValue(szRegistryKey, "VERSION", dwPatchVer);
                                             StreamWriter writeCFG = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
-                                            writeCFG.Write(i.ToString() + "\r\n" + dwClientLang);
+                                            writeCFG.Write(dwPatchVer.ToString() + "\r\n" + dwClientLang);
                                             writeCFG.Close();
                                             File.Delete(Directory.GetCurrentDirectory() + "\\" + szFileName);
                                             this.Invoke((MethodInvoker)delegate
@@ -671,8 +671,7 @@ namespace Patcher
                     DoAllCompleteEvent();
                     return;
                 }
-                int i = 0;
-                int x = 0;
+                int dwPackageVer = 0;
                 bool bFirstLine = false;
 
                 StreamReader reader = new StreamReader(pinfoGzStream);
@@ -688,9 +687,8 @@ namespace Patcher
                 }
                 string[] lines = Regex.Split(Pkglistdata, "\r\n"); //Raw Package Info List
 
-                x = lines.Length;
                 szPackageFileList.Clear(); //Make Sure Clear
-                for (int j = 0; j < x; j++)
+                for (int j = 0; j < lines.Length; j++)
                 {
                     string line = lines[j];
                     string[] parts = Regex.Split(line, ",");
@@ -698,7 +696,7 @@ namespace Patcher
                     {
                         try
                         {
-                            i = Convert.ToInt32(parts[1]); //Version MUST Always 2nd Item
+                            dwPackageVer = Convert.ToInt32(parts[1]); //Version MUST Always 2nd Item
                         }
                         catch
                         {
@@ -709,9 +707,9 @@ namespace Patcher
                     }
                     else
                     {
-                        if (i == dwServerVer || ((dwFirstInstall == 1) && (dwClientVer != dwServerVer)))
+                        if (dwPackageVer == dwServerVer || ((dwFirstInstall == 1) && (dwClientVer != dwServerVer)))
                         {
-                            dwClientVer = i;
+                            dwClientVer = dwPackageVer;
                             FileInfo curFile = new FileInfo(Directory.GetCurrentDirectory() + parts[0]);
                             if (curFile.Exists)
                             {
@@ -780,7 +778,7 @@ namespace Patcher
             {
                 string text;
                 int convResult;
-                int i = 0;
+                int NumOfBad = 0;
                 string[] lines = Regex.Split(Pkglistdata, "\r\n"); //Raw Package Info List
                 int LineCount = lines.Length;
                 bool bFirstLine = false;
@@ -836,17 +834,17 @@ namespace Patcher
                             if (convResult.ToString("X") != parts[2])
                             {
                                 File.Delete(Directory.GetCurrentDirectory() + parts[0]);
-                                i++;
+                                NumOfBad++;
                             }
                         }
                     }
                     else
                     {
-                        i++;
+                        NumOfBad++;
                     }
 
                 }
-                args.Result = i;
+                args.Result = NumOfBad;
             });
 
             // what to do when worker completes its task 
