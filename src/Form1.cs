@@ -211,8 +211,8 @@ namespace Patcher
         private void Form1_Load(object sender, EventArgs e)
         {
             Lang.init();
-            MethodInvoker loadUserInfoDelegate = init;
-            loadUserInfoDelegate.BeginInvoke(null, loadUserInfoDelegate);
+            MethodInvoker initInvoker = init;
+            initInvoker.BeginInvoke(null, initInvoker);
         }
         private void init()
         {
