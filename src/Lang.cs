@@ -164,11 +164,11 @@ namespace Patcher
         }
 
         /// <summary>
-        /// Looks up the message for a key and swaps each "{i}" with myArr[i], in order from index
+        /// Looks up the message for a key and swaps each "{i}" with args[i], in order from index
         /// 0. For example, Text("TITLE_TEXT", "1", "2", "3") gives "Ver 1.2_3". Placeholders with
         /// no matching argument stay in the result as written. Extra arguments are ignored.
         /// </summary>
-        public static string Text(string text, params string[] myArr)
+        public static string Text(string key, params string[] args)
         {
             StringBuilder sb = new StringBuilder();
 
@@ -178,16 +178,16 @@ namespace Patcher
                 // itself, so a typo shows up on screen as the raw key instead of stopping the
                 // launcher. A null key also throws here, and appending null adds nothing, so the
                 // result is an empty string.
-                sb.Append(dict[text]);
+                sb.Append(dict[key]);
 
-                if (myArr.Length > 0)
+                if (args.Length > 0)
                 {
-                    for (int i = 0; i < myArr.Length; i++)
+                    for (int i = 0; i < args.Length; i++)
                     {
                         // This is plain text replacement, not string.Format, so braces need no
                         // escaping. Because the replacements run one after another, a value that
                         // itself contains "{1}" or higher is replaced again by a later argument.
-                        sb.Replace("{" + i + "}", myArr[i].ToString());
+                        sb.Replace("{" + i + "}", args[i].ToString());
                     }
                 }
             }
@@ -195,7 +195,7 @@ namespace Patcher
             {
                 // Anything already added to the builder stays in place, so the key is added after
                 // whatever was built before the failure.
-                sb.Append(text);
+                sb.Append(key);
             }
 
             return sb.ToString();
