@@ -894,9 +894,9 @@ namespace Patcher
             if (dwFirstInstall == 1)
             {
                 Registry.SetValue(szRegistryKey, "VERSION", dwClientVer);
-                StreamWriter config = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
-                config.Write(dwClientVer.ToString() + "\r\n" + dwClientLang);
-                config.Close();
+                StreamWriter writeCFG = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
+                writeCFG.Write(dwClientVer.ToString() + "\r\n" + dwClientLang);
+                writeCFG.Close();
             }
 
             if ((dwFirstInstall == 1) && (!bNoPackageUpdate))
