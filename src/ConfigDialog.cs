@@ -44,8 +44,8 @@ namespace Patcher
             groupBox1.Text = Lang.Text("OPTIONS_LANGTAB_TITLE");
             label3.Text = Lang.Text("OPTIONS_LANGTAB_DESC");
             label4.Text = Lang.Text("OPTIONS_LANG_SAVEDESC");
-            radioButton1.Checked = Form1.dwClientLang != "en";
-            radioButton2.Checked = Form1.dwClientLang == "en";
+            radioButton1.Checked = Form1.szClientLang != "en";
+            radioButton2.Checked = Form1.szClientLang == "en";
         }
 
         // Fetches the add-on list (name,size a line), checks data\WBM against it off the UI thread,
@@ -110,13 +110,13 @@ namespace Patcher
         private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
             string szLang = radioButton2.Checked ? "en" : "th";
-            if (!((RadioButton)sender).Checked || szLang == Form1.dwClientLang)
+            if (!((RadioButton)sender).Checked || szLang == Form1.szClientLang)
             {
                 return;
             }
-            Form1.dwClientLang = szLang;
+            Form1.szClientLang = szLang;
             StreamWriter writeCFG = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
-            writeCFG.Write(Form1.dwClientVer.ToString() + "\r\n" + Form1.dwClientLang);
+            writeCFG.Write(Form1.dwClientVer.ToString() + "\r\n" + Form1.szClientLang);
             writeCFG.Close();
             label4.Visible = true;
         }

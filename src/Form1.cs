@@ -37,7 +37,7 @@ namespace Patcher
 
         public delegate void UnZipTaskCompleteEvent();
 
-        public static string dwClientLang;
+        public static string szClientLang;
 
         public static string szVersion = "1.04";
 
@@ -234,11 +234,11 @@ namespace Patcher
             {
                 if (dwClientVer != 0)
                 {
-                    label6.Text = Lang.Text("TITLE_TEXT", szVersion, dwClientVer.ToString(), dwClientLang.ToUpper());
+                    label6.Text = Lang.Text("TITLE_TEXT", szVersion, dwClientVer.ToString(), szClientLang.ToUpper());
                 }
                 else
                 {
-                    label6.Text = Lang.Text("TITLE_INSTALL_TEXT", szVersion, dwClientVer.ToString(), dwClientLang.ToUpper());
+                    label6.Text = Lang.Text("TITLE_INSTALL_TEXT", szVersion, dwClientVer.ToString(), szClientLang.ToUpper());
                     dwFirstInstall = 1;
                 }
             });
@@ -388,7 +388,7 @@ namespace Patcher
                     });
                     progressBar2.State = ProgressBarWithTransparentLabel.ProgressBarState.Error;
                     this.Invoke((MethodInvoker)delegate {
-                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
+                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + szClientLang);
                         webBrowser1.ScrollBarsEnabled = true;
                         webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
                     });
@@ -410,7 +410,7 @@ namespace Patcher
                         progressBar2.SetValue = 100;
                         label7.Text = "100%";
 
-                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + dwClientLang);
+                        webBrowser1.Navigate(szNoticeURL + "?patchver=" + dwClientVer + "&lang=" + szClientLang);
 
                         webBrowser1.ObjectForScripting = new CustomBrowserInvokeFunction(); // Use this to allow calls to your app from the browser
                     });
@@ -519,7 +519,7 @@ namespace Patcher
                                             dwClientVer = dwPatchVer;
                                             Registry.SetValue(szRegistryKey, "VERSION", dwPatchVer);
                                             StreamWriter writeCFG = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
-                                            writeCFG.Write(dwPatchVer.ToString() + "\r\n" + dwClientLang);
+                                            writeCFG.Write(dwPatchVer.ToString() + "\r\n" + szClientLang);
                                             writeCFG.Close();
                                             File.Delete(Directory.GetCurrentDirectory() + "\\" + szFileName);
                                             this.Invoke((MethodInvoker)delegate
@@ -895,7 +895,7 @@ namespace Patcher
             {
                 Registry.SetValue(szRegistryKey, "VERSION", dwClientVer);
                 StreamWriter writeCFG = new StreamWriter(Directory.GetCurrentDirectory() + "\\VERSION.CFG");
-                writeCFG.Write(dwClientVer.ToString() + "\r\n" + dwClientLang);
+                writeCFG.Write(dwClientVer.ToString() + "\r\n" + szClientLang);
                 writeCFG.Close();
             }
 
@@ -1314,7 +1314,7 @@ namespace Patcher
                     DoPatchUpdateJSONTask();
                 }
             };
-            var URL = new Uri(szUpdateConfigURL + dwClientLang);
+            var URL = new Uri(szUpdateConfigURL + szClientLang);
             wQry.DownloadDataAsync(URL);
         }
 

@@ -23,7 +23,7 @@ namespace Patcher
         {
             // Both branches must set the same keys. A key set in only one language is shown as its
             // raw name in the other.
-            if (Form1.dwClientLang == "en")
+            if (Form1.szClientLang == "en")
             {
                 // The indexer assignment overwrites an existing entry instead of throwing. So
                 // calling init again reuses the same keys with no duplicate-key error.

@@ -19,13 +19,13 @@ namespace Patcher
             {
                 string[] lines = File.ReadAllText(szConfigFile).Split(new string[] { "\r\n" }, StringSplitOptions.None);
                 Form1.dwClientVer = Convert.ToInt32(lines[0]);
-                Form1.dwClientLang = lines[1];
+                Form1.szClientLang = lines[1];
             }
             else
             {
                 Form1.bNoCFG = true;
                 Form1.CultureLang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
-                Form1.dwClientLang = Form1.CultureLang == "en" ? "en" : "th";
+                Form1.szClientLang = Form1.CultureLang == "en" ? "en" : "th";
             }
             if (args.Length > 0)
             {

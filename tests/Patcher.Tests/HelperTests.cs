@@ -11,14 +11,14 @@ namespace Patcher.Tests
         [Fact]
         public void TextsFollowTheLanguageAndReplacePlaceholdersInOrder()
         {
-            Form1.dwClientLang = "en";
+            Form1.szClientLang = "en";
             Lang.init();
             Assert.Equal("Ver 1.2_3", Lang.Text("TITLE_TEXT", "1", "2", "3"));
             Assert.Equal("Ver 1.{1}_{2}", Lang.Text("TITLE_TEXT", "1"));
             Assert.Equal("Ver b.b_c", Lang.Text("TITLE_TEXT", "{1}", "b", "c"));
             Assert.Equal("NO_SUCH_KEY", Lang.Text("NO_SUCH_KEY", "1"));
             Assert.NotNull(Lang.optionsbtn_3);
-            Form1.dwClientLang = "jp";
+            Form1.szClientLang = "jp";
             Lang.init();
             Assert.Equal("ตัวช่วยการติดตั้ง (Ver 1.04.0_JP)", Lang.Text("TITLE_INSTALL_TEXT", "1.04", "0", "JP"));
         }

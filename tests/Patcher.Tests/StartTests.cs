@@ -48,7 +48,7 @@ namespace Patcher.Tests
                 l.Ready(3);
                 string lang = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "en" ? "en" : "th";
                 Assert.True(Form1.bNoCFG);
-                Assert.Equal(lang, Form1.dwClientLang);
+                Assert.Equal(lang, Form1.szClientLang);
                 Assert.Equal(Lang.Text("TITLE_INSTALL_TEXT", "1.04", "0", lang.ToUpper()), l.Ui(() => l.Get<Label>("label6").Text));
                 Assert.Equal("game data", Launcher.Read(l.Game + "/data/Game.txt"));
                 Assert.Equal("readme", Launcher.Read(l.Game + "/Readme.txt"));
